@@ -138,23 +138,23 @@ namespace AviutlfullHD.exe_files
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // The arrays are sized MaxRows. Elements left null write no segment in
-            // ConvertTo1DString.
+            // The arrays are sized MaxRows. A cell never picked is saved as an empty entry, so
+            // every value keeps its row.
             filepath_1D = new string[MaxRows];
             former_1D = new string[MaxRows];
             output_1D = new string[MaxRows];
 
             for (int i = 0; i < DataGrid1Rows.Count; i++)
             {
-                filepath_1D[i] = DataGrid1Rows[i].Filepath ;
+                filepath_1D[i] = DataGrid1Rows[i].Filepath ?? "";
             }
             for (int i = 0; i < DataGrid1Rows.Count; i++)
             {
-                former_1D[i] = DataGrid1Rows[i].Former ;
+                former_1D[i] = DataGrid1Rows[i].Former ?? "";
             }
             for (int i = 0; i < DataGrid1Rows.Count; i++)
             {
-                output_1D[i] = DataGrid1Rows[i].Output ;
+                output_1D[i] = DataGrid1Rows[i].Output ?? "";
             }
 
             Properties.Settings.Default.f_filepath_bat = ConvertTo1DString(filepath_1D);

@@ -59,13 +59,14 @@ namespace AviutlfullHD.exe_files
             string[] outputfiledata = new string[MaxRows];
             // Row count never exceeds MaxRows here, because AddRow and the import loop both cap
             // it, so the fixed-size arrays cannot overflow.
+            // A cell never picked is saved as an empty entry, so every value keeps its row.
             for (int i = 0; i < DataGrid1Rows.Count; i++)
             {
-                formerfiledata[i] = DataGrid1Rows[i].Former;
+                formerfiledata[i] = DataGrid1Rows[i].Former ?? "";
             }
             for (int i = 0; i < DataGrid1Rows.Count; i++)
             {
-                outputfiledata[i] = DataGrid1Rows[i].Output;
+                outputfiledata[i] = DataGrid1Rows[i].Output ?? "";
             }
             AviutlfullHD.Properties.Settings.Default.formerfilepath = ConvertTo1DString(formerfiledata);
             AviutlfullHD.Properties.Settings.Default.outputfilepath = ConvertTo1DString(outputfiledata);
