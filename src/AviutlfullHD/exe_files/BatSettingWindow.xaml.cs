@@ -441,7 +441,7 @@ namespace AviutlfullHD.exe_files
         }
 
         // 改良版CSVパーサー（ダブルクォーテーション対応）
-        private string[] ParseCsvLine(string line)
+        internal static string[] ParseCsvLine(string line)
         {
             // Splits one line on commas outside quotes. Quote marks are dropped, except that a
             // doubled quote inside a quoted part yields one quote. For example, "a,b","c""d",e

@@ -248,14 +248,21 @@ namespace AviutlfullHD.exe_files
                     if (lines.Length > 0)
                     {
                         var firstLineValues = lines[0].Split(',');
-                        // A header is recognised only as the three columns Filepath, Former,
-                        // Output. Any other first line is treated as data.
+                        // A header is recognised as the three columns Filepath, Former, Output, or
+                        // as this window's own export header Former, Output. Any other first line
+                        // is treated as data.
                         if (firstLineValues.Length >= 3 &&
                             firstLineValues[0].Trim() == "Filepath" &&
                             firstLineValues[1].Trim() == "Former" &&
                             firstLineValues[2].Trim() == "Output")
                         {
                             hasHeader = true;
+                            lines = lines.Skip(1).ToArray(); // ヘッダ行をスキップ
+                        }
+                        else if (firstLineValues.Length >= 2 &&
+                            firstLineValues[0].Trim() == "Former" &&
+                            firstLineValues[1].Trim() == "Output")
+                        {
                             lines = lines.Skip(1).ToArray(); // ヘッダ行をスキップ
                         }
                     }
@@ -265,7 +272,7 @@ namespace AviutlfullHD.exe_files
                     {
                         // Lines with too few comma-separated fields are skipped rather than added
                         // as blank rows.
-                        var fields = line.Split(',');
+                        var fields = BatSettingWindow.ParseCsvLine(line);
                         if (hasHeader)
                         {
                             if (fields.Length >= 3)  // ヘッダーありの場合はFilepath, Former, Outputが必要
