@@ -411,6 +411,12 @@ namespace AviutlfullHD.exe_files
                             };
 
                             rows.Add(newRow);
+
+                            // Stops at MaxRows so the settings arrays in Window_Closing stay in range.
+                            if (rows.Count >= MaxRows)
+                            {
+                                break; // 最大行数を超えないように制限
+                            }
                         }
                     }
 

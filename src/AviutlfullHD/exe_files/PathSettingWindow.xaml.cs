@@ -101,7 +101,7 @@ namespace AviutlfullHD.exe_files
             }
             else
             {
-                DataGrid1.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
+                DataGrid1.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
             }
         }
 
