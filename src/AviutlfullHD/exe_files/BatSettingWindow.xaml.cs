@@ -199,8 +199,6 @@ namespace AviutlfullHD.exe_files
         /// </summary>
         private void AdjustColumnWidth()
         {
-            double totalWidth = DataGrid1.ActualWidth;
-
             // 1:1 の比率で各列の幅を設定
             DataGrid1.Columns[0].Width = new DataGridLength(1, DataGridLengthUnitType.Star);
             DataGrid1.Columns[1].Width = new DataGridLength(1, DataGridLengthUnitType.Star);
@@ -539,7 +537,7 @@ namespace AviutlfullHD.exe_files
             // Segments have the form >value<, and text between a '<' and the next '>' is ignored.
             // For example, ">a.mp4<>b<" gives [0]="a.mp4" and [1]="b", and the remaining slots
             // stay null.
-            string[] result = new string[1024];
+            string[] result = new string[MaxRows];
 
             bool data1_Startprocessing = false;
 
