@@ -394,7 +394,7 @@ namespace AviutlfullHD.exe_files
         public static string[] ConvertTo2DArray(string data)
         {
             string[] array = new string[MaxRows];
-            bool nflag = false;
+            bool started = false;
             int subscript = 0;
             int arrayindex = 0;
 
@@ -405,7 +405,7 @@ namespace AviutlfullHD.exe_files
                 {
                     // The flag is cleared before the append check and set after it, so neither
                     // marker character is ever stored.
-                    nflag = false;
+                    started = false;
                     // A "><" pair with nothing between leaves the slot null. Substring(0, 0) of ""
                     // turns it into an empty string, so the row still takes its slot.
                     array[subscript] = (array[subscript] ?? "").Substring(0, arrayindex);
@@ -414,7 +414,7 @@ namespace AviutlfullHD.exe_files
                 }
 
                 // フラグがtrueのとき文字を追加
-                if (nflag)
+                if (started)
                 {
                     array[subscript] += data[i];
                     arrayindex++;  // 配列のインデックスを1増やす
@@ -423,7 +423,7 @@ namespace AviutlfullHD.exe_files
                 // '>' 検出時
                 if (data[i] == '>')
                 {
-                    nflag = true;
+                    started = true;
                 }
             }
 
